@@ -31,3 +31,10 @@ public class FlightLogSnapshot
     public string Callsign { get; set; }
     public List<FlightStatusSnapshot> Entries { get; set; }
 }
+
+public class FlightStatusSnapshot
+{
+    public string Phase { get; set; }
+    public double AltitudeFt { get; set; }
+    public double GroundSpeedKts { get; set; }
+}
